@@ -262,5 +262,10 @@ namespace Sage.Logging
 			}
 			return result;
 		}
+
+		private static DataAccessor GetDataAccesor()
+		{
+			return new DataAccessor(GetSession());
+		}
 	}
 }
