@@ -16,13 +16,13 @@ namespace Sage.Logging
 	public static partial class LogMover
 	{		
 		//insure the decorated method names can be found in tscommon.dll
-		[DllImport("tscommon.dll", EntryPoint = "LogViewerOpenLogFile")]
+		[DllImport(m_tsCommonDllName, EntryPoint = "LogViewerOpenLogFile")]
 		public static extern short LogViewerOpenLogFile();
 
-		[DllImport("tscommon.dll", EntryPoint = "LogViewerCloseLogfile")]
+		[DllImport(m_tsCommonDllName, EntryPoint = "LogViewerCloseLogfile")]
 		public static extern void LogViewerCloseLogfile(short fileNum);
 
-		[DllImport("tscommon.dll", EntryPoint = "LogViewerDeleteLogfile")]
+		[DllImport(m_tsCommonDllName, EntryPoint = "LogViewerDeleteLogfile")]
 		public static extern void LogViewerDeleteLogfile(short fileNum, string logID);
 
 		private const string m_tsCommonDllName = ("tscommon.dll");
