@@ -149,7 +149,6 @@ namespace Sage.Logging
 				// and finally does not try to close it.
 				fileNum = LogViewerOpenLogFile();
 				if (fileNum == 0) throw new Exception("Unable to open the Log File for deletion of log records.  No records were deleted");
-				string detailPath = string.Empty;
 				string logId = string.Empty;
 				bool hasDetails = false;
 				// Each row needs the LDTLS and LLOGID columns. A failure stops at that row, so
@@ -163,8 +162,7 @@ namespace Sage.Logging
 					{
 						// The detail file is named after the log id with an .eled extension in the
 						// details folder.
-						detailPath = GetDetailFileName(logId);
-						System.IO.File.Delete(detailPath);
+						System.IO.File.Delete(GetDetailFileName(logId));
 					}
 				}
 			}
@@ -190,8 +188,7 @@ namespace Sage.Logging
 			string fileName = logId + ".eled";
 			string detailsFolder = GetDetailsFolder();
 			
-			string detailFile = System.IO.Path.Combine(detailsFolder, fileName);
-			return detailFile;
+			return System.IO.Path.Combine(detailsFolder, fileName);
 		}
 
 		/// <summary>
